@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using KeyGen.Objects;
 using KeyGen.Services;
@@ -50,6 +52,24 @@ namespace KeyGen.Tests
                 Assert.Equal(20, key.Length);
                 Assert.All(key, c => Assert.Contains(c, characters));
             });
+            string drawn = string.Concat(result.Keys.Keys);
+            Assert.All(characters, c => Assert.Contains(c, drawn));
+        }
+
+        [Fact]
+        public async Task CancelledRunFinishesWithTheAbortMessage()
+        {
+            KeyArgs result = null;
+            var gs = new GenService(NewSettings(Settings.KeyType.Numeric, 12, 1000000));
+            gs.OnGenerate += (o, a) => { };
+            gs.OnFinished += (o, a) => result = a;
+            Task run = Task.Run(() => gs.GenerateNumeric());
+            await Task.Delay(300);
+            gs.CancelGenerate();
+
+            await run.WaitAsync(TimeSpan.FromSeconds(60));
+            Assert.Equal("Key generation aborted.", result.Message);
+            Assert.True(result.Keys.Count < 1000000);
         }
 
         [Theory]

@@ -72,8 +72,8 @@ namespace KeyGen.Services
             Parallel.For(0, 999999999, GenNumericKey);
             _logger.Stop();
             // OnFinished is raised with the same dictionary instance that was filled, and it is
-            // raised after a cancel as well.
-            OnFinished(this, new KeyArgs(_scFinished, _keys));
+            // raised after a cancel as well, then with the abort message.
+            OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace KeyGen.Services
             _logger.Start();
             Parallel.For(0, 999999999, GenAlphabeticKey);
             _logger.Stop();
-            OnFinished(this, new KeyArgs(_scFinished, _keys));
+            OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
         }
 
         public void GenerateAlphaNumeric()
@@ -104,7 +104,7 @@ namespace KeyGen.Services
             _logger.Start();
             Parallel.For(0, 999999999, GenAlphaNumericKey);
             _logger.Stop();
-            OnFinished(this, new KeyArgs(_scFinished, _keys));
+            OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
         }
 
         public void GenerateMixedCaseAlphaNumeric()
@@ -115,7 +115,7 @@ namespace KeyGen.Services
             _logger.Start();
             Parallel.For(0, 999999999, GenMixedCaseAlphaNumericKey);
             _logger.Stop();
-            OnFinished(this, new KeyArgs(_scFinished, _keys));
+            OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace KeyGen.Services
             for (int i = 0; i < _settings.KeyLength; i++)
             {
                 // _rand is shared across parallel iterations, hence the lock around each draw.
-                lock (_rand) str.Append(Settings.NUMBERS[NextRandom(0, Settings.NUMBERS.Length - 1)]);
+                lock (_rand) str.Append(Settings.NUMBERS[NextRandom(0, Settings.NUMBERS.Length)]);
                 // count tracks characters since the last delimiter. For example, KeyLength 8 with
                 // DelimiterCount 4 gives "1234-5678", with no delimiter after the final character.
                 if (count == _settings.DelimiterCount)
@@ -186,7 +186,7 @@ namespace KeyGen.Services
             int count = 1;
             for (int i = 0; i < _settings.KeyLength; i++)
             {
-                lock (_rand) str.Append(Settings.ALPHABET[NextRandom(0, Settings.ALPHABET.Length - 1)]);
+                lock (_rand) str.Append(Settings.ALPHABET[NextRandom(0, Settings.ALPHABET.Length)]);
                 if (count == _settings.DelimiterCount)
                 {
                     if (i < _settings.KeyLength - 1)
@@ -231,9 +231,9 @@ namespace KeyGen.Services
                     // Each character has roughly even odds of coming from the letter set or the
                     // digit set.
                     if (NextRandom(0, 5000) < 2500)
-                        str.Append(Settings.ALPHABET[NextRandom(0, Settings.ALPHABET.Length - 1)]);
+                        str.Append(Settings.ALPHABET[NextRandom(0, Settings.ALPHABET.Length)]);
                     else
-                        str.Append(Settings.NUMBERS[NextRandom(0, Settings.NUMBERS.Length - 1)]);
+                        str.Append(Settings.NUMBERS[NextRandom(0, Settings.NUMBERS.Length)]);
                 }
                 if (count == _settings.DelimiterCount)
                 {
@@ -276,9 +276,9 @@ namespace KeyGen.Services
                 lock (_rand)
                 {
                     if (NextRandom(0, 5000) < 2500)
-                        str.Append(Settings.ALPHABET2[NextRandom(0, Settings.ALPHABET2.Length - 1)]);
+                        str.Append(Settings.ALPHABET2[NextRandom(0, Settings.ALPHABET2.Length)]);
                     else
-                        str.Append(Settings.NUMBERS[NextRandom(0, Settings.NUMBERS.Length - 1)]);
+                        str.Append(Settings.NUMBERS[NextRandom(0, Settings.NUMBERS.Length)]);
                 }
                 if (count == _settings.DelimiterCount)
                 {
