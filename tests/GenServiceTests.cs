@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
+using System.Threading;
 using KeyGen.Objects;
 using KeyGen.Services;
 using Xunit;
@@ -54,6 +55,23 @@ namespace KeyGen.Tests
             });
             string drawn = string.Concat(result.Keys.Keys);
             Assert.All(characters, c => Assert.Contains(c, drawn));
+        }
+
+        [Fact]
+        public void ParallelIterationsAddNoMoreThanTheRequestedKeys()
+        {
+            // Many worker threads, as on a machine with many cores, reach the count check together.
+            ThreadPool.GetMinThreads(out int workers, out int ports);
+            ThreadPool.SetMinThreads(64, ports);
+            try
+            {
+                for (int run = 0; run < 100; run++)
+                    Assert.Equal(200, Generate(NewSettings(Settings.KeyType.Numeric, 20, 200)).Keys.Count);
+            }
+            finally
+            {
+                ThreadPool.SetMinThreads(workers, ports);
+            }
         }
 
         [Fact]

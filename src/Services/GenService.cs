@@ -169,7 +169,7 @@ namespace KeyGen.Services
             if (_settings.Suffex.Length > 0) str.Append(_settings.Suffex);
             // The key is added only when it is new and the target has not been reached. Duplicates
             // are silently dropped, and that iteration produces nothing.
-            if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
+            lock (_keys) if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
             Thread.Sleep(1);
             // Break, not Stop, so lower-indexed iterations still complete. Their adds are capped
             // by the count check above.
@@ -211,7 +211,7 @@ namespace KeyGen.Services
             }
             if (_settings.Prefix.Length > 0) str.Insert(0, _settings.Prefix);
             if (_settings.Suffex.Length > 0) str.Append(_settings.Suffex);
-            if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
+            lock (_keys) if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
             Thread.Sleep(1);
             if (_keys.Count >= _settings.KeysToGenerate)
                 parallelLoopState.Break();
@@ -259,7 +259,7 @@ namespace KeyGen.Services
             }
             if (_settings.Prefix.Length > 0) str.Insert(0, _settings.Prefix);
             if (_settings.Suffex.Length > 0) str.Append(_settings.Suffex);
-            if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
+            lock (_keys) if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
             if (_keys.Count >= _settings.KeysToGenerate)
                 parallelLoopState.Break();
         }
@@ -304,7 +304,7 @@ namespace KeyGen.Services
             }
             if (_settings.Prefix.Length > 0) str.Insert(0, _settings.Prefix);
             if (_settings.Suffex.Length > 0) str.Append(_settings.Suffex);
-            if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
+            lock (_keys) if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
             if (_keys.Count >= _settings.KeysToGenerate)
                 parallelLoopState.Break();
         }
