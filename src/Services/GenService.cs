@@ -133,7 +133,10 @@ namespace KeyGen.Services
         private void GenNumericKey(int sender, ParallelLoopState parallelLoopState)
         {
             if (_shouldCancel)
+            {
                 parallelLoopState.Stop();
+                return;
+            }
             Thread.CurrentThread.Priority = ThreadPriority.Lowest;
             var str = new StringBuilder();
             int count = 1;
@@ -180,7 +183,10 @@ namespace KeyGen.Services
         private void GenAlphabeticKey(int sender, ParallelLoopState parallelLoopState)
         {
             if (_shouldCancel)
+            {
                 parallelLoopState.Stop();
+                return;
+            }
             Thread.CurrentThread.Priority = ThreadPriority.Lowest;
             var str = new StringBuilder();
             int count = 1;
@@ -220,7 +226,10 @@ namespace KeyGen.Services
         private void GenAlphaNumericKey(int sender, ParallelLoopState parallelLoopState)
         {
             if (_shouldCancel)
+            {
                 parallelLoopState.Stop();
+                return;
+            }
             Thread.CurrentThread.Priority = ThreadPriority.Lowest;
             var str = new StringBuilder();
             int count = 1;
@@ -267,7 +276,10 @@ namespace KeyGen.Services
         private void GenMixedCaseAlphaNumericKey(int sender, ParallelLoopState parallelLoopState)
         {
             if (_shouldCancel)
+            {
                 parallelLoopState.Stop();
+                return;
+            }
             Thread.CurrentThread.Priority = ThreadPriority.Lowest;
             var str = new StringBuilder();
             int count = 1;
