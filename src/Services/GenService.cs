@@ -44,13 +44,15 @@ namespace KeyGen.Services
         private readonly string _sgAbort = "Key generation aborted.";
         private readonly string _sgNext = "{0} keys generated...";
         private bool _shouldCancel;
+        private readonly ThreadPriority _priority;
 
         public GenService(Settings settings)
         {
             _shouldCancel = false;
             _settings = settings;
             // This lowers the priority of whichever thread constructs the service, which is
-            // usually the caller's thread, not a worker.
+            // usually the caller's thread, not a worker. The Generate methods restore it when done.
+            _priority = Thread.CurrentThread.Priority;
             Thread.CurrentThread.Priority = ThreadPriority.Lowest;
         }
 
@@ -71,6 +73,7 @@ namespace KeyGen.Services
             // KeysToGenerate unique keys exist, or through Stop on cancel.
             Parallel.For(0, 999999999, GenNumericKey);
             _logger.Stop();
+            Thread.CurrentThread.Priority = _priority;
             // OnFinished is raised with the same dictionary instance that was filled, and it is
             // raised after a cancel as well, then with the abort message.
             OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
@@ -93,6 +96,7 @@ namespace KeyGen.Services
             _logger.Start();
             Parallel.For(0, 999999999, GenAlphabeticKey);
             _logger.Stop();
+            Thread.CurrentThread.Priority = _priority;
             OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
         }
 
@@ -104,6 +108,7 @@ namespace KeyGen.Services
             _logger.Start();
             Parallel.For(0, 999999999, GenAlphaNumericKey);
             _logger.Stop();
+            Thread.CurrentThread.Priority = _priority;
             OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
         }
 
@@ -115,6 +120,7 @@ namespace KeyGen.Services
             _logger.Start();
             Parallel.For(0, 999999999, GenMixedCaseAlphaNumericKey);
             _logger.Stop();
+            Thread.CurrentThread.Priority = _priority;
             OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
         }
 
