@@ -136,7 +136,7 @@ namespace KeyGen.Services
             return minValue + (int)(BitConverter.ToUInt32(bytes, 0) % (uint)(maxValue - minValue));
         }
 
-        private void GenNumericKey(int sender, ParallelLoopState parallelLoopState)
+        private void GenNumericKey(int index, ParallelLoopState parallelLoopState)
         {
             if (_shouldCancel)
             {
@@ -186,7 +186,7 @@ namespace KeyGen.Services
                 parallelLoopState.Break();
         }
 
-        private void GenAlphabeticKey(int sender, ParallelLoopState parallelLoopState)
+        private void GenAlphabeticKey(int index, ParallelLoopState parallelLoopState)
         {
             if (_shouldCancel)
             {
@@ -229,7 +229,7 @@ namespace KeyGen.Services
                 parallelLoopState.Break();
         }
 
-        private void GenAlphaNumericKey(int sender, ParallelLoopState parallelLoopState)
+        private void GenAlphaNumericKey(int index, ParallelLoopState parallelLoopState)
         {
             if (_shouldCancel)
             {
@@ -279,7 +279,7 @@ namespace KeyGen.Services
                 parallelLoopState.Break();
         }
 
-        private void GenMixedCaseAlphaNumericKey(int sender, ParallelLoopState parallelLoopState)
+        private void GenMixedCaseAlphaNumericKey(int index, ParallelLoopState parallelLoopState)
         {
             if (_shouldCancel)
             {
