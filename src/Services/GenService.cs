@@ -36,13 +36,13 @@ namespace KeyGen.Services
 
         private readonly Settings _settings;
         private ConcurrentDictionary<string, string> _keys;
-        private readonly int _log = 1000;
+        private readonly int _logInterval = 1000;
         private Timer _logger;
         private readonly RandomNumberGenerator _rand = RandomNumberGenerator.Create();
 
-        private readonly string _scFinished = "Keys generated successfully.";
-        private readonly string _sgAbort = "Key generation aborted.";
-        private readonly string _sgNext = "{0} keys generated...";
+        private readonly string _finishedMessage = "Keys generated successfully.";
+        private readonly string _abortMessage = "Key generation aborted.";
+        private readonly string _progressMessage = "{0} keys generated...";
         private bool _shouldCancel;
         private readonly ThreadPriority _priority;
 
@@ -66,7 +66,7 @@ namespace KeyGen.Services
         public void GenerateNumeric()
         {
             _keys = new ConcurrentDictionary<string, string>();
-            _logger = new Timer {Interval = _log};
+            _logger = new Timer {Interval = _logInterval};
             _logger.Elapsed += OnLogEvent;
             _logger.Start();
             // The upper bound only limits the attempts. The loop normally ends through Break once
@@ -76,7 +76,7 @@ namespace KeyGen.Services
             Thread.CurrentThread.Priority = _priority;
             // OnFinished is raised with the same dictionary instance that was filled, and it is
             // raised after a cancel as well, then with the abort message.
-            OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
+            OnFinished(this, new KeyArgs(_shouldCancel ? _abortMessage : _finishedMessage, _keys));
         }
 
         /// <summary>
@@ -85,43 +85,43 @@ namespace KeyGen.Services
         /// </summary>
         private void OnLogEvent(object source, ElapsedEventArgs e)
         {
-            lock (OnGenerate) OnGenerate(this, new GenArgs(string.Format(_sgNext, _keys.Count.ToString("#,###"))));
+            lock (OnGenerate) OnGenerate(this, new GenArgs(string.Format(_progressMessage, _keys.Count.ToString("#,###"))));
         }
 
         public void GenerateAlphabetic()
         {
             _keys = new ConcurrentDictionary<string, string>();
-            _logger = new Timer {Interval = _log};
+            _logger = new Timer {Interval = _logInterval};
             _logger.Elapsed += OnLogEvent;
             _logger.Start();
             Parallel.For(0, 999999999, GenAlphabeticKey);
             _logger.Stop();
             Thread.CurrentThread.Priority = _priority;
-            OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
+            OnFinished(this, new KeyArgs(_shouldCancel ? _abortMessage : _finishedMessage, _keys));
         }
 
         public void GenerateAlphaNumeric()
         {
             _keys = new ConcurrentDictionary<string, string>();
-            _logger = new Timer {Interval = _log};
+            _logger = new Timer {Interval = _logInterval};
             _logger.Elapsed += OnLogEvent;
             _logger.Start();
             Parallel.For(0, 999999999, GenAlphaNumericKey);
             _logger.Stop();
             Thread.CurrentThread.Priority = _priority;
-            OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
+            OnFinished(this, new KeyArgs(_shouldCancel ? _abortMessage : _finishedMessage, _keys));
         }
 
         public void GenerateMixedCaseAlphaNumeric()
         {
             _keys = new ConcurrentDictionary<string, string>();
-            _logger = new Timer {Interval = _log};
+            _logger = new Timer {Interval = _logInterval};
             _logger.Elapsed += OnLogEvent;
             _logger.Start();
             Parallel.For(0, 999999999, GenMixedCaseAlphaNumericKey);
             _logger.Stop();
             Thread.CurrentThread.Priority = _priority;
-            OnFinished(this, new KeyArgs(_shouldCancel ? _sgAbort : _scFinished, _keys));
+            OnFinished(this, new KeyArgs(_shouldCancel ? _abortMessage : _finishedMessage, _keys));
         }
 
         /// <summary>
