@@ -44,7 +44,7 @@ namespace KeyGen
             settings.TypeOfKey = (Settings.KeyType)KeyTypeList.SelectedItem;
             settings.OtherDelimiter = OtherDelimiter.Text;
             settings.Prefix = Prefix.Text;
-            settings.Suffex = Suffix.Text;
+            settings.Suffix = Suffix.Text;
             // The Generate methods block, and the service lowers the priority of the thread that
             // creates it, so both happen on a worker thread.
             Task.Run(() =>

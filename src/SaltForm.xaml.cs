@@ -44,7 +44,7 @@ namespace KeyGen
             settings.TypeOfKey = Settings.KeyType.AlphaNumeric;
             settings.OtherDelimiter = string.Empty;
             settings.Prefix = string.Empty;
-            settings.Suffex = string.Empty;
+            settings.Suffix = string.Empty;
             var gs = new GenService(settings);
             gs.OnFinished += KeyGenOnFinished;
             // Runs synchronously on this thread, so KeyGenOnFinished has already filled the text

@@ -17,7 +17,7 @@ namespace KeyGen.Tests
             {
                 TypeOfKey = type, KeyLength = length, KeysToGenerate = count,
                 TypeOfDelimiter = Settings.DelimiterType.Hyphen, DelimiterCount = 0,
-                OtherDelimiter = string.Empty, Prefix = string.Empty, Suffex = string.Empty
+                OtherDelimiter = string.Empty, Prefix = string.Empty, Suffix = string.Empty
             };
         }
 
@@ -104,7 +104,7 @@ namespace KeyGen.Tests
             settings.DelimiterCount = every;
             settings.OtherDelimiter = other;
             settings.Prefix = prefix;
-            settings.Suffex = suffix;
+            settings.Suffix = suffix;
 
             KeyArgs result = Generate(settings);
 

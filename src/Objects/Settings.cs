@@ -29,7 +29,7 @@ namespace KeyGen.Objects
         private int _keysToGenerate;
         private string _otherDelimiter;
         private string _prefix;
-        private string _suffex;
+        private string _suffix;
         private DelimiterType _typeOfDelimiter;
         private KeyType _typeOfKey;
 
@@ -63,10 +63,10 @@ namespace KeyGen.Objects
             set { _prefix = value; }
         }
 
-        public string Suffex
+        public string Suffix
         {
-            get { return _suffex; }
-            set { _suffex = value; }
+            get { return _suffix; }
+            set { _suffix = value; }
         }
 
         public DelimiterType TypeOfDelimiter

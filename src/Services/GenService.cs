@@ -175,7 +175,7 @@ namespace KeyGen.Services
                     count++;
             }
             if (_settings.Prefix.Length > 0) str.Insert(0, _settings.Prefix);
-            if (_settings.Suffex.Length > 0) str.Append(_settings.Suffex);
+            if (_settings.Suffix.Length > 0) str.Append(_settings.Suffix);
             // The key is added only when it is new and the target has not been reached. Duplicates
             // are silently dropped, and that iteration produces nothing.
             lock (_keys) if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
@@ -222,7 +222,7 @@ namespace KeyGen.Services
                     count++;
             }
             if (_settings.Prefix.Length > 0) str.Insert(0, _settings.Prefix);
-            if (_settings.Suffex.Length > 0) str.Append(_settings.Suffex);
+            if (_settings.Suffix.Length > 0) str.Append(_settings.Suffix);
             lock (_keys) if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
             Thread.Sleep(1);
             if (_keys.Count >= _settings.KeysToGenerate)
@@ -273,7 +273,7 @@ namespace KeyGen.Services
                     count++;
             }
             if (_settings.Prefix.Length > 0) str.Insert(0, _settings.Prefix);
-            if (_settings.Suffex.Length > 0) str.Append(_settings.Suffex);
+            if (_settings.Suffix.Length > 0) str.Append(_settings.Suffix);
             lock (_keys) if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
             if (_keys.Count >= _settings.KeysToGenerate)
                 parallelLoopState.Break();
@@ -321,7 +321,7 @@ namespace KeyGen.Services
                     count++;
             }
             if (_settings.Prefix.Length > 0) str.Insert(0, _settings.Prefix);
-            if (_settings.Suffex.Length > 0) str.Append(_settings.Suffex);
+            if (_settings.Suffix.Length > 0) str.Append(_settings.Suffix);
             lock (_keys) if (!_keys.ContainsKey(str.ToString())) if (_keys.Count < _settings.KeysToGenerate) _keys[str.ToString()] = null;
             if (_keys.Count >= _settings.KeysToGenerate)
                 parallelLoopState.Break();
