@@ -7,7 +7,7 @@ namespace KeyGen.Objects
     {
         public const string NUMBERS = "0123456789";
         public const string ALPHABET = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-        public const string ALPHABET2 = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
+        public const string MIXED_CASE_ALPHABET = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
 
         public enum DelimiterType
         {

@@ -294,7 +294,7 @@ namespace KeyGen.Services
                 lock (_rand)
                 {
                     if (NextRandom(0, 5000) < 2500)
-                        str.Append(Settings.ALPHABET2[NextRandom(0, Settings.ALPHABET2.Length)]);
+                        str.Append(Settings.MIXED_CASE_ALPHABET[NextRandom(0, Settings.MIXED_CASE_ALPHABET.Length)]);
                     else
                         str.Append(Settings.NUMBERS[NextRandom(0, Settings.NUMBERS.Length)]);
                 }
